@@ -45,8 +45,7 @@ namespace dmsCloudService.Controllers
         [ProducesResponseType (typeof (IEnumerable<JobResponse>), (int) HttpStatusCode.OK)]
         public async Task<IActionResult> GetWithStatuses ()
         {
-            // GetJobsWithStatuses is not awaited, so its result is returned as is.
-            return Ok (jobService.GetJobsWithStatuses ());
+            return Ok (await jobService.GetJobsWithStatuses ());
         }
 
         [HttpGet ("{identifier}/with-statuses")]

@@ -1,0 +1,14 @@
+using System.Text.Json;
+using dmsCloudService.Common.Enums;
+using dmsCloudService.Services.Responses;
+
+namespace dmsCloudService.ApiClient
+{
+    public interface IDmsCloudApiClient
+    {
+        Task<JsonElement> GetCatalogFeed (string entity, int pageNumber, int pageSize, DateTime? updatedAfter, string sortBy, string sortOrder, string accessToken, IDictionary<string, string> headers);
+        Task<string> GetCatalogFeedById (string entity, Guid id, string accessToken, IDictionary<string, string> headers);
+        Task<JsonElement> GetCatalogTables (int pageNumber, int pageSize, string searchTerm, string sortBy, string sortOrder, string accessToken, IDictionary<string, string> headers);
+        Task<List<ImportJobResponse>> GetJobs (int skip, int take, IEnumerable<JobType> jobTypes, string accessToken, IDictionary<string, string> headers);
+    }
+}

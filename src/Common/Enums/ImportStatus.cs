@@ -1,0 +1,4 @@
+namespace dmsCloudService.Common.Enums
+{
+    public enum ImportStatus { NotImported, Importing, Imported, Cancelled, Failed }
+}

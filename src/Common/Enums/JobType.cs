@@ -1,0 +1,4 @@
+namespace dmsCloudService.Common.Enums
+{
+    public enum JobType { Field, Workshop, Simulation }
+}

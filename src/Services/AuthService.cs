@@ -1,0 +1,32 @@
+using dmsCloudService.Services.Interfaces;
+
+namespace dmsCloudService.Services
+{
+    /// <summary>
+    /// Fetches a fresh client-credentials token from the DMS cloud's token service on every call.
+    /// </summary>
+    public class AuthService : IAuthService
+    {
+        private readonly HttpClient httpClient;
+        private readonly IConfiguration configuration;
+
+        public AuthService (HttpClient httpClient, IConfiguration configuration)
+        {
+            this.httpClient    = httpClient;
+            this.configuration = configuration;
+        }
+
+        public async Task<string> GetAccessToken ()
+        {
+            var response = await httpClient.PostAsync ("connect/token", new FormUrlEncodedContent (new Dictionary<string, string>
+            {
+                ["grant_type"]    = "client_credentials",
+                ["client_id"]     = configuration["DmsCloud:ClientId"],
+                ["client_secret"] = configuration["DmsCloud:ClientSecret"]
+            }));
+            response.EnsureSuccessStatusCode ();
+            var token = await response.Content.ReadFromJsonAsync<Dictionary<string, string>> ();
+            return token["access_token"];
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace dmsCloudService.Services.Enums
+{
+    public enum ErrorResponseType { Critical, Noncritical }
+}

@@ -1,0 +1,7 @@
+namespace dmsCloudService.Services.Interfaces
+{
+    public interface IAuthService
+    {
+        Task<string> GetAccessToken ();
+    }
+}

@@ -1,0 +1,9 @@
+using dmsCloudService.Services.Responses;
+
+namespace dmsCloudService.Services.Interfaces
+{
+    public interface IDataImportService
+    {
+        Task<ImportResponse> ImportJobsFromCloudAsync (List<string> jobs);
+    }
+}

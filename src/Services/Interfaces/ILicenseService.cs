@@ -1,0 +1,6 @@
+namespace dmsCloudService.Services.Interfaces
+{
+    public interface ILicenseService
+    {
+    }
+}

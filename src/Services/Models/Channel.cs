@@ -1,0 +1,8 @@
+namespace dmsCloudService.Services.Models
+{
+    public class Channel
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace dmsCloudService.Services.Requests
+{
+    public class ImportRequest
+    {
+        public List<string> Jobs { get; set; } = new ();
+    }
+}

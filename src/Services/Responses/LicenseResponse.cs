@@ -1,0 +1,8 @@
+namespace dmsCloudService.Services.Responses
+{
+    public class LicenseResponse
+    {
+        public bool IsSuccessful { get; set; }
+        public ErrorResponse Error { get; set; }
+    }
+}
