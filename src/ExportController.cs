@@ -110,9 +110,8 @@ namespace dmsCloudService.Controllers
                     }
                     else if (exportMonitor.Jobs[jobIdentifier].IsCompleted)
                     {
-                        // A completed job is removed and not re-added here, so it reappears in
-                        // Jobs only if something later adds it back.
-                        exportMonitor.Jobs.Remove (jobIdentifier, out _);
+                        exportMonitor.Jobs[jobIdentifier] = new ExportJobResponse ();
+                        exportMonitor.ExportChannels.RemoveAll (x => x.JobIdentifier == jobIdentifier);
                         jobIdentifiers.Add (jobIdentifier);
                     }
                 }
@@ -123,12 +122,11 @@ namespace dmsCloudService.Controllers
                 // rebuilt from the request.
                 exportMonitor.Errors.Clear ();
                 exportMonitor.ExportId = Guid.NewGuid ();
-                jobIdentifiers         = request.JobIdentifiers.ToList ();
+                jobIdentifiers         = request.JobIdentifiers.Distinct ().ToList ();
 
-                // ToDictionary throws on duplicate identifiers in the request.
                 exportMonitor.Jobs =
                     new ConcurrentDictionary<string, ExportJobResponse> (
-                        request.JobIdentifiers.ToDictionary (x => x, _ => new ExportJobResponse ()));
+                        jobIdentifiers.ToDictionary (x => x, _ => new ExportJobResponse ()));
             }
 
             //if there are no jobs with correct state, return error response
@@ -254,18 +252,16 @@ namespace dmsCloudService.Controllers
         [ProducesResponseType ((int) HttpStatusCode.NoContent)]
         public async Task<IActionResult> Get ()
         {
-            // Unlike the status endpoint, this one also refreshes the monitor's job state after
-            // building the response, so the response shows the state before the refresh.
             if (exportMonitor.IsExportStarted())
             {
+                exportMonitor.UpdateExportJobs();
+
                 var response = new ExportResponse
                 {
                     ExportId = exportMonitor.ExportId,
                     Jobs     = mapper.Map<IDictionary<string, ExportJobResponseShort>> (exportMonitor.Jobs),
                     IsPaused = exportMonitor.AllChannelsPaused()
                 };
-
-                exportMonitor.UpdateExportJobs();
 
                 return Ok (response);
             }

@@ -6,15 +6,19 @@ using dmsCloudService.Services.Interfaces;
 using dmsCloudService.Services.Monitors;
 using Microsoft.Data.Sqlite;
 
-var builder = WebApplication.CreateBuilder (args);
-builder.Services.AddControllers ();
-builder.Services.AddAutoMapper (typeof (Program));
-builder.Services.AddSingleton<ExportMonitor> ();
-builder.Services.AddSingleton<ImportMonitor> ();
-builder.Services.AddSingleton<ILicenseService, LicenseService> ();
-builder.Services.AddSingleton<IJobService, JobService> ();
-builder.Services.AddHttpClient<IDmsCloudApiClient, DmsCloudApiClient> (SetCloudUrl);
-builder.Services.AddHttpClient<IAuthService, AuthService> (SetCloudUrl);
+var builder  = WebApplication.CreateBuilder (args);
+var services = builder.Services;
+services.AddControllers ();
+services.AddAutoMapper (typeof (Program));
+services.AddSingleton<ExportMonitor> ();
+services.AddSingleton<ImportMonitor> ();
+services.AddSingleton<ILicenseService, LicenseService> ();
+services.AddSingleton<IJobService, JobService> ();
+services.AddSingleton<IDataImportService, DataImportService> ();
+services.AddSingleton<IChannelService, ChannelService> ();
+services.AddSingleton<IDataExportService, DataExportService> ();
+services.AddHttpClient<IDmsCloudApiClient, DmsCloudApiClient> (SetCloudUrl);
+services.AddHttpClient<IAuthService, AuthService> (SetCloudUrl);
 
 var app = builder.Build ();
 StartupHelper.StartupTime = DateTime.UtcNow;

@@ -1,13 +1,11 @@
 using System.Net.Http.Headers;
 using System.Text.Json;
 using dmsCloudService.Common.Enums;
+using dmsCloudService.Services.Models;
 using dmsCloudService.Services.Responses;
 
 namespace dmsCloudService.ApiClient
 {
-    /// <summary>
-    /// Calls the DMS cloud with a bearer token and the given headers; a failed answer throws.
-    /// </summary>
     public class DmsCloudApiClient : IDmsCloudApiClient
     {
         private readonly HttpClient httpClient;
@@ -19,25 +17,34 @@ namespace dmsCloudService.ApiClient
 
         public Task<JsonElement> GetCatalogFeed (string entity, int pageNumber, int pageSize, DateTime? updatedAfter, string sortBy, string sortOrder, string accessToken, IDictionary<string, string> headers)
         {
-            var after = updatedAfter == null ? "" : $"&updatedAfter={Escape (updatedAfter.Value.ToString ("o"))}";
-            return Get<JsonElement> ($"api/catalog/{Escape (entity)}/feed?pageNumber={pageNumber}&pageSize={pageSize}{after}&sortBy={Escape (sortBy)}&sortOrder={Escape (sortOrder)}", accessToken, headers);
+            var after = updatedAfter == null ? "" : $"&updatedAfter={updatedAfter:s}";
+            return Get<JsonElement> ($"api/catalog/{entity}/feed?pageNumber={pageNumber}&pageSize={pageSize}{after}&sortBy={sortBy}&sortOrder={sortOrder}", accessToken, headers);
         }
 
         public async Task<string> GetCatalogFeedById (string entity, Guid id, string accessToken, IDictionary<string, string> headers)
         {
-            var response = await Send (HttpMethod.Get, $"api/catalog/{Escape (entity)}/feed/{id}", accessToken, headers);
-            return await response.Content.ReadAsStringAsync ();
+            return await (await Send (HttpMethod.Get, $"api/catalog/{entity}/feed/{id}", accessToken, headers)).Content.ReadAsStringAsync ();
         }
 
         public Task<JsonElement> GetCatalogTables (int pageNumber, int pageSize, string searchTerm, string sortBy, string sortOrder, string accessToken, IDictionary<string, string> headers)
         {
-            return Get<JsonElement> ($"api/catalog/tables?pageNumber={pageNumber}&pageSize={pageSize}&searchTerm={Escape (searchTerm)}&sortBy={Escape (sortBy)}&sortOrder={Escape (sortOrder)}", accessToken, headers);
+            return Get<JsonElement> ($"api/catalog/tables?pageNumber={pageNumber}&pageSize={pageSize}&searchTerm={Uri.EscapeDataString (searchTerm ?? "")}&sortBy={sortBy}&sortOrder={sortOrder}", accessToken, headers);
         }
 
         public Task<List<ImportJobResponse>> GetJobs (int skip, int take, IEnumerable<JobType> jobTypes, string accessToken, IDictionary<string, string> headers)
         {
             var types = string.Concat ((jobTypes ?? []).Select (x => $"&jobTypes={(int) x}"));
             return Get<List<ImportJobResponse>> ($"api/jobs?skip={skip}&take={take}{types}", accessToken, headers);
+        }
+
+        public Task<CloudJob> GetJob (string identifier, string accessToken, IDictionary<string, string> headers, CancellationToken cancellationToken)
+        {
+            return Get<CloudJob> ($"api/jobs/{identifier}", accessToken, headers, cancellationToken);
+        }
+
+        public async Task PostChannelData (string jobIdentifier, object data, string accessToken, IDictionary<string, string> headers)
+        {
+            (await Send (HttpMethod.Post, $"api/jobs/{jobIdentifier}/data", accessToken, headers, JsonContent.Create (data))).EnsureSuccessStatusCode ();
         }
 
         private async Task<T> Get<T> (string url, string accessToken, IDictionary<string, string> headers, CancellationToken cancellationToken = default)
@@ -56,7 +63,5 @@ namespace dmsCloudService.ApiClient
 
             return httpClient.SendAsync (request, cancellationToken);
         }
-
-        private static string Escape (string value) => Uri.EscapeDataString (value ?? "");
     }
 }

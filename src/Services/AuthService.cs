@@ -2,9 +2,6 @@ using dmsCloudService.Services.Interfaces;
 
 namespace dmsCloudService.Services
 {
-    /// <summary>
-    /// Fetches a fresh client-credentials token from the DMS cloud's token service on every call.
-    /// </summary>
     public class AuthService : IAuthService
     {
         private readonly HttpClient httpClient;
@@ -25,8 +22,7 @@ namespace dmsCloudService.Services
                 ["client_secret"] = configuration["DmsCloud:ClientSecret"]
             }));
             response.EnsureSuccessStatusCode ();
-            var token = await response.Content.ReadFromJsonAsync<Dictionary<string, string>> ();
-            return token["access_token"];
+            return (await response.Content.ReadFromJsonAsync<Dictionary<string, string>> ())["access_token"];
         }
     }
 }

@@ -8,13 +8,8 @@ using Microsoft.Data.Sqlite;
 
 namespace dmsCloudService.Services
 {
-    /// <summary>
-    /// Local jobs from the database with their export state, and cloud jobs with their import state.
-    /// </summary>
     public class JobService : IJobService
     {
-        private const string SelectJobs = "SELECT Identifier, Name, JobType FROM Jobs";
-
         private readonly IConfiguration configuration;
         private readonly IDmsCloudApiClient dmsCloudApiClient;
         private readonly IAuthService authService;
@@ -31,32 +26,17 @@ namespace dmsCloudService.Services
             this.importMonitor     = importMonitor;
         }
 
-        public async Task<IEnumerable<JobResponse>> GetJobs ()
-        {
-            using var connection = new SqliteConnection (configuration.GetConnectionString ("Dms"));
-            return await connection.QueryAsync<JobResponse> (SelectJobs);
-        }
+        public Task<IEnumerable<JobResponse>> GetJobs () => Query ("SELECT * FROM Jobs");
 
-        public async Task<IEnumerable<JobResponse>> GetJobsByIdentifiers (IEnumerable<string> identifiers)
-        {
-            using var connection = new SqliteConnection (configuration.GetConnectionString ("Dms"));
-            return await connection.QueryAsync<JobResponse> ($"{SelectJobs} WHERE Identifier IN @identifiers", new { identifiers });
-        }
+        public Task<IEnumerable<JobResponse>> GetJobsByIdentifiers (IEnumerable<string> identifiers) =>
+            Query ("SELECT * FROM Jobs WHERE Identifier IN @identifiers", new { identifiers });
 
-        public async Task<IEnumerable<JobResponse>> GetJobsWithStatuses ()
-        {
-            return (await GetJobs ()).Select (WithStatus);
-        }
+        public async Task<IEnumerable<JobResponse>> GetJobsWithStatuses () => (await GetJobs ()).Select (WithStatus);
 
-        public async Task<JobResponse> GetByIdentifierWithStatuses (string identifier)
-        {
-            return (await GetJobsByIdentifiers (new[] { identifier })).Select (WithStatus).FirstOrDefault ();
-        }
+        public async Task<JobResponse> GetByIdentifierWithStatuses (string identifier) =>
+            (await GetJobsByIdentifiers (new[] { identifier })).Select (WithStatus).FirstOrDefault ();
 
-        public Task<IEnumerable<ImportJobResponse>> GetCloudJobWithStatuses ()
-        {
-            return GetCloudJobWithStatusesPaged (0, int.MaxValue, null);
-        }
+        public Task<IEnumerable<ImportJobResponse>> GetCloudJobWithStatuses () => GetCloudJobWithStatusesPaged (0, int.MaxValue, null);
 
         public async Task<IEnumerable<ImportJobResponse>> GetCloudJobWithStatusesPaged (int skip, int take, IEnumerable<JobType> jobTypes)
         {
@@ -72,6 +52,12 @@ namespace dmsCloudService.Services
             }
 
             return cloudJobs;
+        }
+
+        private async Task<IEnumerable<JobResponse>> Query (string sql, object param = null)
+        {
+            using var connection = new SqliteConnection (configuration.GetConnectionString ("Dms"));
+            return await connection.QueryAsync<JobResponse> (sql, param);
         }
 
         private JobResponse WithStatus (JobResponse job)

@@ -1,31 +1,36 @@
-// Stands in for the DMS cloud and its token service: a small minimal API over cloud.json that pages,
-// sorts and filters that data, hands out tokens and keeps uploaded channel data in memory.
+// Stands in for the DMS cloud and its token service; every answer is computed from cloud.json.
 using System.Collections.Concurrent;
+using System.Reflection;
 using System.Text.Json;
 
 namespace DmsCloud
 {
+    public record Item (Guid Id, string Name, DateTimeOffset UpdatedAt);
+    public record Table (string Name, int Count, DateTimeOffset UpdatedAt);
+    public record Channel (string UnitConnection, string Name);
+    public record Job (string Identifier, string Name, int JobType, List<Channel> Channels);
+    public record Cloud (Dictionary<string, List<Item>> Catalog, List<Job> Jobs);
+    public record Point (string Time, double Value);
+    public record Upload (string UnitConnection, string Channel, List<Point> Points);
+
     public class Program
     {
-        // Uploaded points per "job/unitConnection/channel", one value per time.
         public static readonly ConcurrentDictionary<string, ConcurrentDictionary<string, double>> Uploads = new ();
 
         public static void Main (string[] args) => Build (args).Run ();
 
         public static WebApplication Build (string[] args)
         {
-            var app     = WebApplication.CreateBuilder (args).Build ();
-            var cloud   = JsonDocument.Parse (File.ReadAllText (Path.Combine (AppContext.BaseDirectory, "cloud.json"))).RootElement;
-            var catalog = cloud.GetProperty ("catalog");
-            var jobs    = cloud.GetProperty ("jobs").EnumerateArray ().ToList ();
-            var tokens  = new ConcurrentDictionary<string, bool> ();
+            var app    = WebApplication.CreateBuilder (args).Build ();
+            var cloud  = JsonSerializer.Deserialize<Cloud> (File.ReadAllText (Path.Combine (AppContext.BaseDirectory, "cloud.json")), JsonSerializerOptions.Web);
+            var tokens = new ConcurrentDictionary<string, bool> ();
 
             app.Use (async (context, next) =>
             {
-                if (context.Request.Path != "/connect/token" && !tokens.ContainsKey (context.Request.Headers.Authorization.ToString ().Replace ("Bearer ", "")))
-                    context.Response.StatusCode = 401;
-                else
+                if (context.Request.Path == "/connect/token" || tokens.ContainsKey (context.Request.Headers.Authorization.ToString ().Replace ("Bearer ", "")))
                     await next ();
+                else
+                    context.Response.StatusCode = 401;
             });
 
             app.MapPost ("connect/token", () =>
@@ -36,47 +41,38 @@ namespace DmsCloud
             });
 
             app.MapGet ("api/catalog/{entity}/feed", (string entity, int pageNumber, int pageSize, DateTimeOffset? updatedAfter, string sortBy, string sortOrder) =>
-                Page (Items (catalog, entity).Where (x => updatedAfter == null || x.GetProperty ("updatedAt").GetDateTimeOffset () > updatedAfter), pageNumber, pageSize, sortBy, sortOrder));
+                Page (cloud.Catalog.GetValueOrDefault (entity, []).Where (x => !(x.UpdatedAt <= updatedAfter)), pageNumber, pageSize, sortBy, sortOrder));
 
-            app.MapGet ("api/catalog/{entity}/feed/{id}", (string entity, string id) =>
-                Items (catalog, entity).Where (x => Text (x, "id") == id).Select (Results.Ok).FirstOrDefault (Results.NotFound ()));
+            app.MapGet ("api/catalog/{entity}/feed/{id}", (string entity, Guid id) =>
+                cloud.Catalog.GetValueOrDefault (entity, []).Where (x => x.Id == id).Select (Results.Ok).FirstOrDefault (Results.NotFound ()));
 
             app.MapGet ("api/catalog/tables", (int pageNumber, int pageSize, string searchTerm, string sortBy, string sortOrder) =>
-                Page (catalog.EnumerateObject ()
-                             .Where (x => string.IsNullOrEmpty (searchTerm) || x.Name.Contains (searchTerm, StringComparison.OrdinalIgnoreCase))
-                             .Select (x => JsonSerializer.SerializeToElement (new
-                             {
-                                 name      = x.Name,
-                                 count     = x.Value.GetArrayLength (),
-                                 updatedAt = x.Value.EnumerateArray ().Max (y => y.GetProperty ("updatedAt").GetDateTimeOffset ())
-                             })), pageNumber, pageSize, sortBy, sortOrder));
+                Page (cloud.Catalog.Where (x => x.Key.Contains (searchTerm ?? "", StringComparison.OrdinalIgnoreCase))
+                                   .Select (x => new Table (x.Key, x.Value.Count, x.Value.Max (y => y.UpdatedAt))), pageNumber, pageSize, sortBy, sortOrder));
 
             app.MapGet ("api/jobs", (int skip, int take, int[] jobTypes) =>
-                jobs.Where (x => jobTypes.Length == 0 || jobTypes.Contains (x.GetProperty ("jobType").GetInt32 ()))
-                    .Skip (skip).Take (take)
-                    .Select (x => new { identifier = Text (x, "identifier"), name = Text (x, "name"), jobType = x.GetProperty ("jobType").GetInt32 () }));
+                cloud.Jobs.Where (x => jobTypes.Length == 0 || jobTypes.Contains (x.JobType)).Skip (skip).Take (take).Select (x => new { x.Identifier, x.Name, x.JobType }));
 
             app.MapGet ("api/jobs/{identifier}", (string identifier) =>
-                jobs.Where (x => Text (x, "identifier") == identifier).Select (Results.Ok).FirstOrDefault (Results.NotFound ()));
+                cloud.Jobs.Where (x => x.Identifier == identifier).Select (Results.Ok).FirstOrDefault (Results.NotFound ()));
+
+            app.MapPost ("api/jobs/{identifier}/data", (string identifier, Upload upload) =>
+            {
+                var key    = $"{identifier}/{upload.UnitConnection}/{upload.Channel}";
+                var stored = Uploads.GetOrAdd (key, _ => new ());
+                upload.Points.ForEach (x => stored[x.Time] = x.Value);
+                app.Logger.LogInformation ("{Key}: {Count} points", key, upload.Points.Count);
+            });
 
             return app;
         }
 
-        private static string Text (JsonElement item, string field) => item.GetProperty (field).GetString ();
-
-        private static IEnumerable<JsonElement> Items (JsonElement catalog, string entity) =>
-            catalog.TryGetProperty (entity, out var items) ? items.EnumerateArray () : [];
-
-        private static object Page (IEnumerable<JsonElement> items, int pageNumber, int pageSize, string sortBy, string sortOrder)
+        private static object Page<T> (IEnumerable<T> items, int pageNumber, int pageSize, string sortBy, string sortOrder)
         {
             var all    = items.ToList ();
-            var sorted = sortOrder == "desc" ? all.OrderByDescending (x => Key (x, sortBy)) : all.OrderBy (x => Key (x, sortBy));
+            var field  = typeof (T).GetProperty (sortBy ?? "", BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance);
+            var sorted = sortOrder == "desc" ? all.OrderByDescending (x => field?.GetValue (x)) : all.OrderBy (x => field?.GetValue (x));
             return new { items = sorted.Skip ((pageNumber - 1) * pageSize).Take (pageSize), totalCount = all.Count };
         }
-
-        private static object Key (JsonElement item, string field) =>
-            !item.TryGetProperty (field ?? "", out var value) ? null
-            : value.ValueKind == JsonValueKind.Number ? value.GetDouble ()
-            : value.GetString ();
     }
 }

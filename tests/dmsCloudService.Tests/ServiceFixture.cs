@@ -1,45 +1,45 @@
 using System.Net.Http.Json;
-using System.Text.Json;
 using Dapper;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace dmsCloudService.Tests
 {
-    // The stand-in cloud on a free port and the service against it with a temporary database.
-    public class ServiceFixture : IAsyncLifetime
+    public class ServiceFixture : WebApplicationFactory<Program>
     {
-        public WebApplication Cloud { get; } = DmsCloud.Program.Build (new[] { "--urls", "http://127.0.0.1:0" });
-        public string ConnectionString { get; } = $"Data Source={Path.GetTempFileName ()}";
-        public WebApplicationFactory<Program> Factory { get; private set; }
-        public HttpClient Client { get; private set; }
+        private readonly WebApplication cloud = DmsCloud.Program.Build (new[] { "--urls", "http://127.0.0.1:0" });
 
-        public async Task InitializeAsync ()
+        public string ConnectionString { get; } = $"Data Source={Path.GetTempFileName ()}";
+        public HttpClient Client { get; }
+
+        public ServiceFixture ()
         {
-            await Cloud.StartAsync ();
-            Factory = new WebApplicationFactory<Program> ().WithWebHostBuilder (x => x
-                .UseSetting ("ConnectionStrings:Dms", ConnectionString)
-                .UseSetting ("DmsCloud:Url", Cloud.Urls.First () + "/"));
-            Client = Factory.CreateClient ();
+            cloud.StartAsync ().Wait ();
+            Client = CreateClient ();
         }
 
-        public T Service<T> () => Factory.Services.GetRequiredService<T> ();
+        protected override void ConfigureWebHost (IWebHostBuilder builder) =>
+            builder.UseSetting ("ConnectionStrings:Dms", ConnectionString).UseSetting ("DmsCloud:Url", cloud.Urls.First () + "/");
 
-        public Task<JsonElement> Get (string url) => Client.GetFromJsonAsync<JsonElement> (url);
+        public T Service<T> () => Services.GetRequiredService<T> ();
 
-        public int Execute (string sql, object param = null)
+        public Task<string> Text (string url) => Client.GetStringAsync (url);
+
+        public async Task<string> Post (string url, object body = null) =>
+            await (await Client.PostAsJsonAsync (url, body)).Content.ReadAsStringAsync ();
+
+        public int Execute (string sql)
         {
             using var connection = new SqliteConnection (ConnectionString);
-            return connection.ExecuteScalar<int> (sql, param);
+            return connection.ExecuteScalar<int> (sql);
         }
 
-        public async Task DisposeAsync ()
+        public override async ValueTask DisposeAsync ()
         {
-            await Factory.DisposeAsync ();
-            await Cloud.DisposeAsync ();
+            await base.DisposeAsync ();
+            await cloud.DisposeAsync ();
         }
     }
 }

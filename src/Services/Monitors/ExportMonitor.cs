@@ -5,9 +5,6 @@ using dmsCloudService.Services.Responses;
 
 namespace dmsCloudService.Services.Monitors
 {
-    /// <summary>
-    /// The state of the current export, shared by the requests and the background uploads.
-    /// </summary>
     public class ExportMonitor
     {
         private bool isExportStarted;
@@ -22,15 +19,9 @@ namespace dmsCloudService.Services.Monitors
         public List<ExportChannel> ExportChannels { get; set; } = new ();
         public List<ErrorResponse> Errors { get; set; } = new ();
 
-        // Nothing in this service validates a licence, so it stays unsuccessful.
         public LicenseResponse LicenseResponse { get; set; } = new ()
         {
-            Error = new ErrorResponse
-            {
-                Type     = ErrorResponseType.Critical,
-                Header   = "Export can not be started",
-                Messages = new List<string> { "The license is not validated" }
-            }
+            Error = new ErrorResponse { Type = ErrorResponseType.Critical, Header = "Export can not be started", Messages = new List<string> { "The license is not validated" } }
         };
 
         public bool IsExportStarted () => isExportStarted;
@@ -41,10 +32,7 @@ namespace dmsCloudService.Services.Monitors
             UpdateExportStatus (response);
         }
 
-        public void UpdateExportStatus (ExportResponse response)
-        {
-            ExportId = response.ExportId;
-        }
+        public void UpdateExportStatus (ExportResponse response) => ExportId = response.ExportId;
 
         public void PauseExport (ExportResponse response)
         {
@@ -54,11 +42,8 @@ namespace dmsCloudService.Services.Monitors
 
         public bool AllChannelsPaused () => ExportChannels.Count > 0 && ExportChannels.All (x => x.IsPaused);
 
-        public void StopExport (string jobIdentifier)
-        {
-            foreach (var channel in ExportChannels.Where (x => x.JobIdentifier == jobIdentifier))
-                channel.CancellationTokenSource.Cancel ();
-        }
+        public void StopExport (string jobIdentifier) =>
+            ExportChannels.Where (x => x.JobIdentifier == jobIdentifier).ToList ().ForEach (x => x.CancellationTokenSource.Cancel ());
 
         public void CompleteExport (bool isCancelled)
         {
@@ -66,7 +51,7 @@ namespace dmsCloudService.Services.Monitors
                 ExportChannels.ForEach (x => x.CancellationTokenSource.Cancel ());
 
             isExportStarted = false;
-            ExportChannels  = new List<ExportChannel> ();
+            ExportChannels.Clear ();
         }
 
         public void UpdateExportJobs ()
