@@ -11,7 +11,9 @@ namespace dmsCloudService.Tests
     {
         private readonly WebApplication cloud = DmsCloud.Program.Build (new[] { "--urls", "http://127.0.0.1:0" });
 
-        public string ConnectionString { get; } = $"Data Source={Path.GetTempFileName ()}";
+        private readonly string file = Path.GetTempFileName ();
+
+        public string ConnectionString => $"Data Source={file}";
         public HttpClient Client { get; }
 
         public ServiceFixture ()
@@ -40,6 +42,8 @@ namespace dmsCloudService.Tests
         {
             await base.DisposeAsync ();
             await cloud.DisposeAsync ();
+            SqliteConnection.ClearAllPools ();
+            File.Delete (file);
         }
     }
 }
